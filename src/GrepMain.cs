@@ -29,6 +29,7 @@ namespace grep
 				//オプション有り
 				if(commands[1].Substring(0,1)=="-")
 				{
+					sFilter = commands[3];
 					//ファイル指定部分にフルパス指定
 					if(commands[3].IndexOf(@"\") >= 0)
 					{
@@ -50,6 +51,7 @@ namespace grep
 					commands = newCommands;
 				}else
 				{
+					sFilter = commands[2];
 					//ファイル指定部分にフルパス指定
 					if(commands[2].IndexOf(@"\") >= 0)
 					{
