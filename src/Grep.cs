@@ -248,7 +248,7 @@ namespace grep
 				//絶対パスならカレントフォルダ部分削除
 				if(!bF){
 					// With strPath "C:\work", "C:\work\sub\a.txt" becomes "sub\a.txt".
-					sPath = sPath.Replace(strPath+"\\","");
+					sPath = sPath.Replace(strPath+System.IO.Path.DirectorySeparatorChar,"");
 				}
 
 				sbLine.Append(sPath);
