@@ -22,12 +22,13 @@ namespace grep
 			// 3.
 			string[] commands = Environment.GetCommandLineArgs();
 
-			// Fewer than two arguments after the program name fall through to the usage text.
-			if(commands.Length > 2)
+			// Fewer than two arguments after the program name, or fewer than three after an option,
+			// fall through to the usage text.
+			if(commands.Length > 3 || (commands.Length > 2 && !commands[1].StartsWith("-")))
 			{
 				Grep grep;
 				//オプション有り
-				if(commands[1].Substring(0,1)=="-")
+				if(commands[1].StartsWith("-"))
 				{
 					sFilter = commands[3];
 					//ファイル指定部分にフルパス指定
