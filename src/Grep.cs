@@ -10,7 +10,7 @@ namespace grep
 	{
 		/// <summary>
 		/// Holds the current directory as it was before the constructor or Go switched folders, not
-		/// the path argument; it shortens output paths and decides when to climb back up.
+		/// the path argument; it shortens output paths.
 		/// </summary>
 		public string strPath;
 		public string strGrepString;
@@ -26,6 +26,7 @@ namespace grep
 		/// Never reset, so repeated Go calls keep counting on from earlier totals.
 		/// </summary>
 		private int nCount = 0;		//パターンを含む行の数
+		private int nDepth = 0;		//再帰の深さ（検索を始めたフォルダは0）
 		/// <summary>
 		/// Never cleared; a second Go on the same instance appends to the earlier results.
 		/// </summary>
@@ -111,9 +112,18 @@ namespace grep
 				foreach (System.IO.DirectoryInfo di in dis)
 				{
 					// The recursive call ends by climbing back with "\\..", returning here to this
-					// folder.
-					System.Environment.CurrentDirectory = di.FullName;
-					Go();
+					// folder; a folder that cannot be read is skipped, like a file that cannot be opened.
+					nDepth++;
+					try
+					{
+						System.Environment.CurrentDirectory = di.FullName;
+						Go();
+					}
+					catch(System.UnauthorizedAccessException)
+					{
+						System.Environment.CurrentDirectory = DirInfo.FullName;
+					}
+					nDepth--;
 				}
 			}
 
@@ -193,15 +203,14 @@ namespace grep
 			}
 
 			//カウント処理ならば行文字列いれかえ
-			if(bC){
-				// With -r each folder appends the running total, so the last entry holds the count
-				// over all folders.
+			if(bC && nDepth == 0){
+				// With -r only the starting folder adds the count, which by then covers all folders.
 				arResult.Add(nCount.ToString());
 			}
 
-			// Undoes the folder change made by the caller's loop; the call whose folder equals
-			// strPath stays put, so it does not climb above the starting folder.
-			if(strPath != System.Environment.CurrentDirectory){
+			// Undoes the folder change made by the caller's loop; the starting folder stays put, so
+			// it does not climb above it.
+			if(nDepth > 0){
 				System.Environment.CurrentDirectory+="\\..";
 			}
 

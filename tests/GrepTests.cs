@@ -53,12 +53,14 @@ namespace grep.Tests
 		{
 			Assert.Equal(new[] { "Parameter error", " Usage : " }, Run().Take(2));
 			Assert.Equal(new[] { "Parameter error", " Usage : " }, Run("abc").Take(2));
+			Assert.Equal(new[] { "Parameter error", " Usage : " }, Run("-i", "abc").Take(2));
 		}
 
 		[Fact]
 		public void SearchesTheFilesThatMatchTheWildcard()
 		{
 			Assert.Equal(new[] { "a.txt(1): abc one" }, Run("abc", "*.txt"));
+			Assert.Equal(new[] { "a.txt(1): abc one", "a.txt(2): xyz two", "a.txt(3): ABC three" }, Run("", "a.txt"));
 		}
 
 		[Fact]
@@ -148,8 +150,8 @@ namespace grep.Tests
 		{
 			Environment.CurrentDirectory = dir;
 			Assert.Equal(new object[] { "a.txt(1): abc one" }, new Grep().Go(dir, "abc", "*.txt").ToArray());
-			// With -c each folder adds its running total, subfolders first.
-			Assert.Equal(new object[] { "0", "1", "2" }, new Grep(dir, "abc", "*.txt").Go("rc").ToArray());
+			// With -rc one total over all folders.
+			Assert.Equal(new object[] { "2" }, new Grep(dir, "abc", "*.txt").Go("rc").ToArray());
 		}
 	}
 }
