@@ -49,7 +49,7 @@ namespace grep.Tests
 		}
 
 		[Fact]
-		public void FewerThanTwoArgumentsPrintTheUsage()
+		public void TooFewArgumentsPrintTheUsage()
 		{
 			Assert.Equal(new[] { "Parameter error", " Usage : " }, Run().Take(2));
 			Assert.Equal(new[] { "Parameter error", " Usage : " }, Run("abc").Take(2));
