@@ -83,8 +83,7 @@ namespace grep
 			this.strPath = System.Environment.CurrentDirectory;
 			System.Environment.CurrentDirectory = strPath;
 			this.strGrepString = strGrepString;
-			System.Collections.ArrayList arResult = Go();
-			return arResult;
+			return Go();
 		}
 
 		public System.Collections.ArrayList Go(string strPath,string strGrepString,string strSearchPattern)
@@ -93,8 +92,7 @@ namespace grep
 			this.strPath = System.Environment.CurrentDirectory;
 			System.Environment.CurrentDirectory = strPath;
 			this.strGrepString = strGrepString;
-			System.Collections.ArrayList arResult = Go();
-			return arResult;
+			return Go();
 		}
 
 
@@ -230,9 +228,7 @@ namespace grep
 			if(strOption.IndexOf("r") >= 0){bR = true;}
 			if(strOption.IndexOf("f") >= 0){bF = true;}
 
-			System.Collections.ArrayList arResult = new System.Collections.ArrayList();
-			arResult = Go();
-			return arResult;
+			return Go();
 		}
 
 		/// <summary>
