@@ -182,7 +182,7 @@ namespace grep
 						break;
 					}					
 					//正規表現判定
-					if(r.IsMatch(strLine)== true){
+					if(r.IsMatch(strLine)){
 						//行が一致
 						if(!bV){
 							OutResult(ref nCount,arResult,i,strLine,fis,nLineNumber);
